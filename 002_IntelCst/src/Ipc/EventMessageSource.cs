@@ -1,0 +1,12 @@
+using System;
+
+namespace Intel.Cst.Ipc
+{
+    /// <summary>
+    /// Marks a class as a message type that carries an event. It may be applied only to classes and
+    /// has no members of its own.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    class EventMessageSource : Attribute
+    {}
+}
