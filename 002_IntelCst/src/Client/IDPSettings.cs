@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Diagnostics.CodeAnalysis;
 
@@ -48,5 +49,37 @@ namespace Intel.Cst.Client
         public bool EnableOnBattery;
         public int LowBatteryRemainingPercentageLimit;
         public int FailSafeTimeout;
+    }
+
+    [JsonObjectAttribute(ItemRequired = Required.Always)]
+    internal class AppFeatures : FeatureSetting
+    {
+        public bool PrivacyEnabled;
+        /// <summary>
+        /// Subscription names, as in EventTypeMap, of the events the service sends to this client.
+        /// </summary>
+        public List<string> EnabledEvents;
+    }
+
+    [JsonObjectAttribute(ItemRequired = Required.Always)]
+    internal class AdaptiveDimmingFeatures : FeatureSetting
+    {
+        public bool ADEnabled;
+        public int DimmingInterval;
+        public int NotPresentDimWaitTime;
+        public int DisengagedDimWaitTime;
+        public int Misprediction1DimWaitTime;
+        public int Misprediction2DimWaitTime;
+        public int Misprediction3DimWaitTime;
+        public int Misprediction4DimWaitTime;
+        public int DimTarget;
+        public bool EnableAdaptiveDimmingWithExternalMonitor;
+        public bool IgnoreHidInput;
+    }
+
+    [JsonObjectAttribute(ItemRequired = Required.Always)]
+    internal class UserBasedRefreshRateFeatures : FeatureSetting
+    {
+        public bool ZeroRefreshRateEnabled;
     }
 }

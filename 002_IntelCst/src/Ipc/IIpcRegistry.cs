@@ -1,0 +1,7 @@
+namespace Intel.Cst.Ipc
+{
+    internal interface IIpcRegistry
+    {
+        string? GetRegistryValue(string key);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Intel.Cst.Ipc
+{
+    internal interface IMessageDeserializer
+    {
+        BaseMessage Deserialize(string theMessage);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Intel.Cst.Ipc
+{
+    internal interface IMessageSerializer
+    {
+        string Serialize(BaseMessage theMessage);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Intel.Cst.Ipc
+{
+    internal interface INamedPipeHelper
+    {
+        bool LocalNamedPipeExists(string pipeName);
+    }
+}
