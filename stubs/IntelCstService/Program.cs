@@ -155,6 +155,7 @@ namespace IntelCstService
                             value = JToken.Parse((string)value);
                         }
                         field.SetValue(feature, value.ToObject(field.FieldType));
+                        Console.WriteLine($"{featureType}.{name} = {JsonConvert.SerializeObject(field.GetValue(feature))}");
                     }
                 }
                 else
