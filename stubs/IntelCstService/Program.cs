@@ -9,7 +9,7 @@ using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using Intel.Cst.Client;
 using Intel.Cst.Ipc;
 using Newtonsoft.Json;
@@ -53,14 +53,15 @@ namespace IntelCstService
             }
             ((AppFeatures)settings[FeatureType.APPLICATION]).EnabledEvents = new List<string>();
 
-            Task.Run(ReadEvents);
+            // Blocking work gets threads of its own, so the thread pool is free for the pipe's reads.
+            new Thread(ReadEvents) { IsBackground = true }.Start();
             Console.WriteLine("IntelCstService stand-in, SDK version " + version);
             while (true)
             {
                 var pipe = new NamedPipeServerStream("IntelCstServicePipe", PipeDirection.InOut,
                     NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 pipe.WaitForConnection();
-                Task.Run(() => Serve(pipe));
+                new Thread(() => Serve(pipe)) { IsBackground = true }.Start();
             }
         }
 
