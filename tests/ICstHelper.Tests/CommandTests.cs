@@ -1,0 +1,143 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ICstHelper.Tests
+{
+    /// <summary>
+    /// Runs the real ICstHelper.exe against the stand-in service, one service per test.
+    /// </summary>
+    public class CommandTests
+    {
+        private static readonly string Helper = Programs.Exe("002_IntelCst/src/ICstHelper", "ICstHelper.exe");
+        private static readonly string Service = Programs.Exe("stubs/IntelCstService", "IntelCstService.exe");
+
+        private static Programs StartService(string version = "")
+        {
+            var service = Programs.Start("mono", $"\"{Service}\" {version}");
+            service.WaitFor("IntelCstService stand-in");
+            Thread.Sleep(300);
+            return service;
+        }
+
+        private static (int ExitCode, string Output) RunHelper(string arguments)
+        {
+            return Programs.Run("mono", $"\"{Helper}\" {arguments}");
+        }
+
+        private static string NowSetting(string output)
+        {
+            var match = Regex.Match(output, "now setting:(.*?) *$", RegexOptions.Multiline);
+            Assert.True(match.Success, output);
+            return match.Groups[1].Value;
+        }
+
+        [Fact]
+        public void EveryRunTurnsPrivacyOffAndSetsTheDimmingIntervalWhenItDiffers()
+        {
+            using var service = StartService();
+
+            var first = RunHelper("");
+            Assert.Equal(0, first.ExitCode);
+            Assert.Contains("AD dimminterval:now 0, set 20000", first.Output);
+            service.WaitFor("ADAPTIVEDIMMING.DimmingInterval = 20000");
+            service.WaitFor("APPLICATION.PrivacyEnabled = false");
+
+            var second = RunHelper("0");
+            Assert.Equal(0, second.ExitCode);
+            Assert.DoesNotContain("AD dimminterval", second.Output);
+        }
+
+        [Theory]
+        [InlineData("1", "2")]
+        [InlineData("17", "18")]
+        [InlineData("33", "34")]
+        [InlineData("49", "50")]
+        [InlineData("65", "66")]
+        public void OnAndOffCommandsChangeTheSettingTheServiceHolds(string on, string off)
+        {
+            using var service = StartService();
+
+            var enabled = RunHelper(on);
+            Assert.Equal((0, "True"), (enabled.ExitCode, NowSetting(enabled.Output)));
+
+            var disabled = RunHelper(off);
+            Assert.Equal((0, "False"), (disabled.ExitCode, NowSetting(disabled.Output)));
+        }
+
+        [Theory]
+        [InlineData("3", "1000, 1000")]
+        [InlineData("4", "3000, 3000")]
+        [InlineData("5", "10000, 10000")]
+        [InlineData("6 7", "7000, 7000")]
+        [InlineData("8 40", "40")]
+        [InlineData("9 1", "True")]
+        [InlineData("35 10", "10000")]
+        public void ValueCommandsSetTheValueAndReadItBack(string arguments, string readBack)
+        {
+            using var service = StartService();
+
+            var result = RunHelper(arguments);
+
+            Assert.Equal((0, readBack), (result.ExitCode, NowSetting(result.Output)));
+        }
+
+        [Fact]
+        public void DimWaitWithMispredictionsSetsTheFourMispredictionWaits()
+        {
+            using var service = StartService();
+
+            var result = RunHelper("7 5");
+
+            Assert.Equal((0, "5000, 5000"), (result.ExitCode, NowSetting(result.Output)));
+            service.WaitFor("Misprediction1DimWaitTime = 10000");
+            service.WaitFor("Misprediction2DimWaitTime = 15000");
+            service.WaitFor("Misprediction3DimWaitTime = 20000");
+            service.WaitFor("Misprediction4DimWaitTime = 25000");
+        }
+
+        [Fact]
+        public void ConnectionCheckTellsConnectedStoppedAndIncompatibleApart()
+        {
+            Assert.Equal(1, RunHelper("256").ExitCode);
+            // Other commands give no detail: any failure is -1.
+            Assert.Equal(255, RunHelper("1").ExitCode);
+
+            using (StartService())
+            {
+                Assert.Equal(0, RunHelper("256").ExitCode);
+            }
+            using (StartService("2.0.0"))
+            {
+                Assert.Equal(6, RunHelper("256").ExitCode);
+            }
+        }
+
+        [Fact]
+        public void BadArgumentsExitWithMinusOne()
+        {
+            using var service = StartService();
+
+            Assert.Equal(255, RunHelper("abc").ExitCode);
+            Assert.Equal(255, RunHelper("6").ExitCode);
+        }
+
+        [Fact]
+        public void EventMonitorLogsTheServiceEventsUntilAKeyIsPressed()
+        {
+            using var service = StartService();
+            // The monitor waits for a key, so it needs a terminal: script gives it one.
+            using var monitor = Programs.Start("script", $"-qfec \"mono '{Helper}' 512\" /dev/null");
+            service.WaitFor("APPLICATION.EnabledEvents = [\"AdaptiveDimming\"]");
+
+            service.WriteLine("AdaptiveDimming true");
+            monitor.WaitFor("OnEvent: APPLICATION, EVENT_ADAPTIVE_DIMMING, True");
+            monitor.WriteLine("x");
+
+            Assert.Equal(0, monitor.WaitForExit());
+        }
+    }
+}
