@@ -28,10 +28,22 @@ namespace ICstHelper.Tests
             return Programs.Run("mono", $"\"{Helper}\" {arguments}");
         }
 
-        private static string NowSetting(string output)
+        /// <summary>
+        /// Checks the exit code, and shows all that the helper wrote when it differs.
+        /// </summary>
+        private static void AssertExit(int expected, (int ExitCode, string Output) result)
         {
-            var match = Regex.Match(output, "now setting:(.*?) *$", RegexOptions.Multiline);
-            Assert.True(match.Success, output);
+            Assert.True(result.ExitCode == expected, $"exit code {result.ExitCode}, not {expected}:\n{result.Output}");
+        }
+
+        /// <summary>
+        /// The value a change command read back, once it ended well.
+        /// </summary>
+        private static string NowSetting((int ExitCode, string Output) result)
+        {
+            AssertExit(0, result);
+            var match = Regex.Match(result.Output, "now setting:(.*?) *$", RegexOptions.Multiline);
+            Assert.True(match.Success, result.Output);
             return match.Groups[1].Value;
         }
 
@@ -41,13 +53,13 @@ namespace ICstHelper.Tests
             using var service = StartService();
 
             var first = RunHelper("");
-            Assert.Equal(0, first.ExitCode);
+            AssertExit(0, first);
             Assert.Contains("AD dimminterval:now 0, set 20000", first.Output);
             service.WaitFor("ADAPTIVEDIMMING.DimmingInterval = 20000");
             service.WaitFor("APPLICATION.PrivacyEnabled = false");
 
             var second = RunHelper("0");
-            Assert.Equal(0, second.ExitCode);
+            AssertExit(0, second);
             Assert.DoesNotContain("AD dimminterval", second.Output);
         }
 
@@ -61,11 +73,8 @@ namespace ICstHelper.Tests
         {
             using var service = StartService();
 
-            var enabled = RunHelper(on);
-            Assert.Equal((0, "True"), (enabled.ExitCode, NowSetting(enabled.Output)));
-
-            var disabled = RunHelper(off);
-            Assert.Equal((0, "False"), (disabled.ExitCode, NowSetting(disabled.Output)));
+            Assert.Equal("True", NowSetting(RunHelper(on)));
+            Assert.Equal("False", NowSetting(RunHelper(off)));
         }
 
         [Theory]
@@ -80,9 +89,7 @@ namespace ICstHelper.Tests
         {
             using var service = StartService();
 
-            var result = RunHelper(arguments);
-
-            Assert.Equal((0, readBack), (result.ExitCode, NowSetting(result.Output)));
+            Assert.Equal(readBack, NowSetting(RunHelper(arguments)));
         }
 
         [Fact]
@@ -90,9 +97,7 @@ namespace ICstHelper.Tests
         {
             using var service = StartService();
 
-            var result = RunHelper("7 5");
-
-            Assert.Equal((0, "5000, 5000"), (result.ExitCode, NowSetting(result.Output)));
+            Assert.Equal("5000, 5000", NowSetting(RunHelper("7 5")));
             service.WaitFor("Misprediction1DimWaitTime = 10000");
             service.WaitFor("Misprediction2DimWaitTime = 15000");
             service.WaitFor("Misprediction3DimWaitTime = 20000");
@@ -102,17 +107,17 @@ namespace ICstHelper.Tests
         [Fact]
         public void ConnectionCheckTellsConnectedStoppedAndIncompatibleApart()
         {
-            Assert.Equal(1, RunHelper("256").ExitCode);
+            AssertExit(1, RunHelper("256"));
             // Other commands give no detail: any failure is -1.
-            Assert.Equal(255, RunHelper("1").ExitCode);
+            AssertExit(255, RunHelper("1"));
 
             using (StartService())
             {
-                Assert.Equal(0, RunHelper("256").ExitCode);
+                AssertExit(0, RunHelper("256"));
             }
             using (StartService("2.0.0"))
             {
-                Assert.Equal(6, RunHelper("256").ExitCode);
+                AssertExit(6, RunHelper("256"));
             }
         }
 
@@ -121,8 +126,8 @@ namespace ICstHelper.Tests
         {
             using var service = StartService();
 
-            Assert.Equal(255, RunHelper("abc").ExitCode);
-            Assert.Equal(255, RunHelper("6").ExitCode);
+            AssertExit(255, RunHelper("abc"));
+            AssertExit(255, RunHelper("6"));
         }
 
         [Fact]
