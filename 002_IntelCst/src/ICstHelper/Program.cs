@@ -109,7 +109,7 @@ namespace ICstHelper
                         clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.DimmingInterval,
                             adInterval,
-                            SettingsAccessType.LOCAL);
+                            SettingsAccessType.LOCAL).Wait();
                     }
                 }
 
