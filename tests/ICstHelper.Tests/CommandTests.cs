@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -134,8 +135,9 @@ namespace ICstHelper.Tests
         public void EventMonitorLogsTheServiceEventsUntilAKeyIsPressed()
         {
             using var service = StartService();
-            // The monitor waits for a key, so it needs a terminal: script gives it one.
-            using var monitor = Programs.Start("script", $"-qfec \"mono '{Helper}' 512\" /dev/null");
+            // The monitor waits for a key, so it needs a terminal that Mono knows: script gives it one.
+            var terminal = new Dictionary<string, string> { { "TERM", "xterm" } };
+            using var monitor = Programs.Start("script", $"-qfec \"mono '{Helper}' 512\" /dev/null", null, terminal);
             service.WaitFor("APPLICATION.EnabledEvents = [\"AdaptiveDimming\"]");
 
             service.WriteLine("AdaptiveDimming true");
