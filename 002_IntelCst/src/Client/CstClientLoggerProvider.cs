@@ -6,7 +6,8 @@ namespace Intel.Cst.Client
 {
     /// <summary>
     /// The client's only log sink: each line goes to System.Diagnostics.Trace, stamped as the
-    /// program stamps its own lines.
+    /// program stamps its own lines. A line that can no longer be written, as when a finalizer
+    /// logs after the console was closed at exit, is dropped, so logging never ends the process.
     /// </summary>
     internal class CstClientLoggerProvider : ILoggerProvider
     {
@@ -33,7 +34,13 @@ namespace Intel.Cst.Client
 
             public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
             {
-                Trace.WriteLine(DateTime.Now.ToString() + "," + logLevel + "," + formatter(state, exception));
+                try
+                {
+                    Trace.WriteLine(DateTime.Now.ToString() + "," + logLevel + "," + formatter(state, exception));
+                }
+                catch (NotSupportedException)
+                {
+                }
             }
         }
     }
