@@ -24,9 +24,19 @@ namespace ICstHelper.Tests
             return service;
         }
 
-        private static (int ExitCode, string Output) RunHelper(string arguments)
+        // A terminal that Mono knows, as a user's: script gives the helper one.
+        private static readonly Dictionary<string, string> Terminal = new Dictionary<string, string> { { "TERM", "xterm" } };
+
+        private static string InTerminal(string arguments)
         {
-            return Programs.Run("mono", $"\"{Helper}\" {arguments}");
+            return $"-qfec \"mono '{Helper}' {arguments}\" /dev/null";
+        }
+
+        private static (int ExitCode, string Output) RunHelper(string arguments, bool inTerminal = false)
+        {
+            return inTerminal
+                ? Programs.Run("script", InTerminal(arguments), null, Terminal)
+                : Programs.Run("mono", $"\"{Helper}\" {arguments}");
         }
 
         /// <summary>
@@ -109,6 +119,7 @@ namespace ICstHelper.Tests
         public void ConnectionCheckTellsConnectedStoppedAndIncompatibleApart()
         {
             AssertExit(1, RunHelper("256"));
+            AssertExit(1, RunHelper("256", inTerminal: true));
             // Other commands give no detail: any failure is -1.
             AssertExit(255, RunHelper("1"));
 
@@ -119,6 +130,7 @@ namespace ICstHelper.Tests
             using (StartService("2.0.0"))
             {
                 AssertExit(6, RunHelper("256"));
+                AssertExit(6, RunHelper("256", inTerminal: true));
             }
         }
 
@@ -135,9 +147,8 @@ namespace ICstHelper.Tests
         public void EventMonitorLogsTheServiceEventsUntilAKeyIsPressed()
         {
             using var service = StartService();
-            // The monitor waits for a key, so it needs a terminal that Mono knows: script gives it one.
-            var terminal = new Dictionary<string, string> { { "TERM", "xterm" } };
-            using var monitor = Programs.Start("script", $"-qfec \"mono '{Helper}' 512\" /dev/null", null, terminal);
+            // The monitor waits for a key, so it needs a terminal.
+            using var monitor = Programs.Start("script", InTerminal("512"), null, Terminal);
             service.WaitFor("APPLICATION.EnabledEvents = [\"AdaptiveDimming\"]");
 
             service.WriteLine("AdaptiveDimming true");
