@@ -1,6 +1,7 @@
 // Stand-in for the device-management broker client. The real broker is a service that hands each
 // request to the plug-in owning its contract; this one handles, in process, the one contract
-// MessageToast uses: it reads the queued message back and answers with what it queued.
+// MessageToast uses: it reads the queued message back and, on another thread, answers with what it
+// queued.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -69,9 +70,14 @@ namespace Lenovo.Modern.ImController.ImClient.Services
                 return Task.FromResult<BrokerRequestTask>(null);
             }
 
-            var response = QueueMessage(Serializer.Deserialize<MessageQueueRequest>(request.Command.Parameter));
-            responseHandler?.Invoke(response);
-            return Task.FromResult(new BrokerRequestTask { TaskId = Guid.NewGuid(), ResponseRetreivalTask = Task.FromResult(response) });
+            // As from the broker service, the response arrives later, on another thread.
+            var responseTask = Task.Run(() =>
+            {
+                var response = QueueMessage(Serializer.Deserialize<MessageQueueRequest>(request.Command.Parameter));
+                responseHandler?.Invoke(response);
+                return response;
+            });
+            return Task.FromResult(new BrokerRequestTask { TaskId = Guid.NewGuid(), ResponseRetreivalTask = responseTask });
         }
 
         private static BrokerResponse QueueMessage(MessageQueueRequest message)

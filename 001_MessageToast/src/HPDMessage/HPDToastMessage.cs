@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Windows.Data.Xml.Dom;
 using Windows.Management.Deployment;
@@ -85,8 +86,8 @@ namespace HPDMessage
             {
                 // Enterprise wins when both apps are installed. With neither installed, a screen
                 // lock shows nothing.
-                if (IsEnterpriseInstalled == true) { ShowToastByImcPluginAsync((int)AppVersion.ENTERPRISE); }
-                else if (IsVantageInstalled == true) { ShowToastByImcPluginAsync((int)AppVersion.VANTAGE); }
+                if (IsEnterpriseInstalled == true) { ShowToastByImcPluginAsync((int)AppVersion.ENTERPRISE).Wait(); }
+                else if (IsVantageInstalled == true) { ShowToastByImcPluginAsync((int)AppVersion.VANTAGE).Wait(); }
             }
             else if (iMsgType == APP_LAUNCHED_TYPE_HPD_AIRPLANEMODE_ON)
             {
@@ -103,10 +104,10 @@ namespace HPDMessage
         }
 
         /// <summary>
-        /// async void: Main does not wait for this, so Main returns while the request may still be
-        /// pending.
+        /// Main waits for this, so the process lives until the broker has answered or the request
+        /// has failed.
         /// </summary>
-        async private static void ShowToastByImcPluginAsync(int version)
+        async private static Task ShowToastByImcPluginAsync(int version)
         {
             try
             {
