@@ -36,17 +36,17 @@ namespace HPDToast.Tests
         }
 
         /// <summary>
-        /// Where the program keeps the shortcut it raises its toasts under, off Windows relative to
-        /// the working folder.
+        /// Where the program keeps the shortcut it raises its toasts under: in the user's application
+        /// data folder, here each run's working folder.
         /// </summary>
         private string ShortcutPath()
         {
-            return Path.Combine(workDir, @"C:\Users\" + Environment.UserName + @"\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\", Constant("DUMMY_SHORTCUT_APPNAME") + ".lnk");
+            return Path.Combine(workDir, @"Microsoft\Windows\Start Menu\Programs\", Constant("DUMMY_SHORTCUT_APPNAME") + ".lnk");
         }
 
         private (int ExitCode, string Output) Run(string argument, params string[] installed)
         {
-            var environment = new Dictionary<string, string> { { "INSTALLED_PACKAGE_FAMILIES", string.Join(",", installed) } };
+            var environment = new Dictionary<string, string> { { "INSTALLED_PACKAGE_FAMILIES", string.Join(",", installed) }, { "XDG_CONFIG_HOME", workDir } };
             return Programs.Run("xvfb-run", $"-a mono \"{Toast}\" {argument}", workDir, environment);
         }
 

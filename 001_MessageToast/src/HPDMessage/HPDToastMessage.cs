@@ -291,10 +291,10 @@ namespace HPDMessage
 
         public static void DeleteShortcut(string ShortcutFileName, string ShortcutAppID)
         {
-            // The path is built from the user name under C:\Users, not from the actual profile
-            // folder.
+            // The path is built from the user's own application data folder, wherever the profile
+            // lives.
             String ShortcutPath =
-                Path.Combine(@"C:\Users\" + Environment.UserName.ToString() + @"\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\", ShortcutFileName);
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Start Menu\Programs\", ShortcutFileName);
             // Only deletes the file when the native Check reports a match for the ShortcutAppID,
             // so an unrelated shortcut with the same name is left alone.
             if (File.Exists(ShortcutPath) == true &&
@@ -306,7 +306,7 @@ namespace HPDMessage
         public static void CheckInstallShortcut(string ShortcutFileName, string ShortcutAppID)
         {
             String ShortcutPath =
-                Path.Combine(@"C:\Users\" + Environment.UserName.ToString() + @"\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\", ShortcutFileName);
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Start Menu\Programs\", ShortcutFileName);
             System.Reflection.Assembly m_assembly = null;
             m_assembly = Assembly.GetExecutingAssembly();
             // An existing shortcut is left as is, even if its app ID differs.
