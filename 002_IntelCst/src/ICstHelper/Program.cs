@@ -32,9 +32,9 @@ namespace ICstHelper
             }
             catch (Exception ex)
             {
-                // Service errors come back wrapped, so the useful text is in InnerException. An
-                // exception without an inner exception would throw again inside this handler.
-                Trace.WriteLine(DateTime.Now.ToString() + "," + string.Format("Error: {0}", ex.InnerException.Message));
+                // Service errors come back wrapped, so the useful text is in InnerException; an
+                // exception without one gives its own.
+                Trace.WriteLine(DateTime.Now.ToString() + "," + string.Format("Error: {0}", (ex.InnerException ?? ex).Message));
                 Environment.Exit((int)ICST_ERROR.Failed);
                 return;
             }
@@ -674,18 +674,18 @@ namespace ICstHelper
             {
                // Exceptions from Task.Wait arrive as AggregateException, so the inner exception
                // holds the service message used for the mapping below.
-               Trace.WriteLine(DateTime.Now.ToString()+","+string.Format("Error: {0}", ex.InnerException.Message));
+               Trace.WriteLine(DateTime.Now.ToString()+","+string.Format("Error: {0}", (ex.InnerException ?? ex).Message));
 
                 // Only the connection check gives detailed codes: 6 when the message contains "not
                 // compatible", 1 when it contains "not running", otherwise -1. Every other command
                 // exits -1 on any exception.
                 if(commandType == (int)ICST_CMD.CMD_IS_CONNECTED)
                 {
-                    if(ex.InnerException.Message.Contains("not compatible"))
+                    if((ex.InnerException ?? ex).Message.Contains("not compatible"))
                     {
                         Environment.Exit((int)ICST_ERROR.VersionIncompatible);
                     }
-                    else if (ex.InnerException.Message.Contains("not running"))
+                    else if ((ex.InnerException ?? ex).Message.Contains("not running"))
                     {
                         Environment.Exit((int)ICST_ERROR.ServiceStopped);
                     }
@@ -723,9 +723,9 @@ namespace ICstHelper
                 }
             catch (Exception ex)
                 {
-                    Trace.WriteLine(DateTime.Now.ToString()+","+string.Format("Error: {0}", ex.InnerException.Message));
+                    Trace.WriteLine(DateTime.Now.ToString()+","+string.Format("Error: {0}", (ex.InnerException ?? ex).Message));
 
-                    if (ex.InnerException.Message.Contains("not running"))
+                    if ((ex.InnerException ?? ex).Message.Contains("not running"))
                     {
                         result = (int)ICST_ERROR.ServiceStopped;
                     } 
