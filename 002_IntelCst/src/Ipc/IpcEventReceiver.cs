@@ -35,13 +35,13 @@ namespace Intel.Cst.Ipc
         {
             ConcurrentDictionary<Tuple<Action<EventType, FeatureType, ulong, string?>, ulong>, byte>? callbacks;
 
-            // Two threads can both miss the lookup; the slower TryAdd then fails and this throws,
-            // even though a dictionary for that type exists.
+            // Two threads can both miss the lookup; the slower TryAdd then fails and takes the
+            // dictionary the other one added.
             if (!this.eventCallbacks.TryGetValue(type, out callbacks))
             {
                 callbacks = new ConcurrentDictionary<Tuple<Action<EventType, FeatureType, ulong, string?>, ulong>, byte>();
 
-                if (!this.eventCallbacks.TryAdd(type, callbacks))
+                if (!this.eventCallbacks.TryAdd(type, callbacks) && !this.eventCallbacks.TryGetValue(type, out callbacks))
                 {
                     throw new Exception($"Unable to register event callback for event type {type}!");
                 }
