@@ -45,8 +45,8 @@ internal class NamedPipeAppMessageTransport : BackgroundService, IClientMessageT
     private async Task ConnectToServer(CancellationToken stoppingToken)
     {
         int i;
-        bool flag = false;
-        for (i = 0; i < HANDSHAKE_RETRY_COUNT && !flag; i++)
+        bool handshakeDone = false;
+        for (i = 0; i < HANDSHAKE_RETRY_COUNT && !handshakeDone; i++)
         {
             try
             {
@@ -60,7 +60,7 @@ internal class NamedPipeAppMessageTransport : BackgroundService, IClientMessageT
                     using StreamWriter pipeWriter = new StreamWriter(pipeClient, Encoding.Default, 1024, leaveOpen: true);
                     using StreamReader pipeReader = new StreamReader(pipeClient, Encoding.Default, detectEncodingFromByteOrderMarks: true, 1024, leaveOpen: true);
                     await DoHandshake(pipeReader, pipeWriter, stoppingToken).ConfigureAwait(continueOnCapturedContext: false);
-                    flag = true;
+                    handshakeDone = true;
                 }
                 finally
                 {
@@ -81,7 +81,7 @@ internal class NamedPipeAppMessageTransport : BackgroundService, IClientMessageT
                 {
                     ExceptionDispatchInfo.Capture(ex).Throw();
                 }
-                logger.LogError(string.Format("Handshake with service failed! Unable to connect. {0} {1}", (object)i, (object)ex.Message));
+                logger.LogError(string.Format("Handshake with service failed! Unable to connect. {0} {1}", i, ex.Message));
                 await delayHelper.Delay(HANDSHAKE_RETRY_DELAY, stoppingToken).ConfigureAwait(continueOnCapturedContext: false);
             }
         }
@@ -193,16 +193,16 @@ internal class NamedPipeAppMessageTransport : BackgroundService, IClientMessageT
                     }
                     catch (Exception ex)
                     {
-                        logger.LogError(string.Format("Error {0} parsing line: {1}", (object)ex, (object)rawMessage));
+                        logger.LogError(string.Format("Error {0} parsing line: {1}", ex, rawMessage));
                     }
                 }
             }
             catch (OperationCanceledException)
             {
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                logger.LogError(string.Format("Got IPC exception {0} with stack trace {1}!", (object)ex2, (object)ex2.StackTrace));
+                logger.LogError(string.Format("Got IPC exception {0} with stack trace {1}!", ex, ex.StackTrace));
             }
             finally
             {
@@ -226,10 +226,10 @@ internal class NamedPipeAppMessageTransport : BackgroundService, IClientMessageT
         {
             logger.LogCritical("Client version " + ex.ClientSdkVersion + " is not compatible with the installed version of CST, " + ex.ServiceSdkVersion + "! Please contact your application vendor.");
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
             logger.LogCritical("Unable to complete handshake with ICST! Please try again later!");
-            logger.LogCritical(string.Format("Exception: {0}", (object)ex2));
+            logger.LogCritical(string.Format("Exception: {0}", ex));
         }
         finally
         {
