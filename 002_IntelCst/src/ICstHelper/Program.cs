@@ -41,9 +41,9 @@ namespace ICstHelper
 
             // for parameters change check
             int commandType = (int)ICST_CMD.CMD_NONE;
-            int value1 = 0;
-            bool value2 = false;
-            bool value3 = false;
+            int commandValue = 0;
+            bool extDisplayEnabled = false;
+            bool setMispredictionWaits = false;
 
             if (args.Length > 0)
             {
@@ -64,20 +64,20 @@ namespace ICstHelper
                     {
                         // These commands need a second argument, and a missing one throws
                         // IndexOutOfRangeException, a SystemException, so it exits with -1 rather
-                        // than going on with value1 still 0.
-                        value1 = int.Parse(args[1]);
+                        // than going on with commandValue still 0.
+                        commandValue = int.Parse(args[1]);
                     }
                     else if (commandType == (int)ICST_CMD.CMD_AD_EXT_DISP)
                     {
                         // Only the exact value 1 turns the external-display option on; any other
                         // integer, including 2 or -1, turns it off.
-                        value2 = (int.Parse(args[1]) == 1) ? true : false;
+                        extDisplayEnabled = (int.Parse(args[1]) == 1) ? true : false;
                     }
                     if (commandType == (int)ICST_CMD.CMD_AD_OS_V)
                     {
                         // CMD_AD_OS_V takes the same seconds argument as CMD_AD_OS and also sets
                         // the four misprediction wait times further down.
-                        value3 = true;
+                        setMispredictionWaits = true;
                     }
                 }
                 catch (SystemException ex)
@@ -333,42 +333,42 @@ namespace ICstHelper
                     case (int)ICST_CMD.CMD_AD_OS_V:
                        Trace.WriteLine(DateTime.Now.ToString() + ",Calling Set AD Wait OS");
                         hupListener.Reset();
-                        // value1 is in seconds and the service takes milliseconds, so an argument
-                        // of 5 gives 5000 ms here. The int multiply is unchecked, so values above
-                        // int.MaxValue / 1000 (about 2147483 seconds) wrap around.
+                        // commandValue is in seconds and the service takes milliseconds, so an
+                        // argument of 5 gives 5000 ms here. The int multiply is unchecked, so values
+                        // above int.MaxValue / 1000 (about 2147483 seconds) wrap around.
                         clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.NotPresentDimWaitTime,
-                            (int)value1*1000,
+                            commandValue*1000,
                             SettingsAccessType.LOCAL);
 
                         clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.DisengagedDimWaitTime,
-                            (int)value1*1000,
+                            commandValue*1000,
                             SettingsAccessType.LOCAL);
 
-                        if (value3 == true)
+                        if (setMispredictionWaits == true)
                         {
                             // The misprediction waits grow as 2x, 3x, 4x and 5x the base wait: a 5
                             // second argument gives 10000, 15000, 20000 and 25000 ms. The 5x
                             // factor wraps for arguments above about 429496 seconds.
                             clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.Misprediction1DimWaitTime,
-                            (int)value1 * 1000*2,
+                            commandValue * 1000*2,
                             SettingsAccessType.LOCAL);
 
                             clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.Misprediction2DimWaitTime,
-                            (int)value1 * 1000 * 3,
+                            commandValue * 1000 * 3,
                             SettingsAccessType.LOCAL);
 
                             clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.Misprediction3DimWaitTime,
-                            (int)value1 * 1000 * 4,
+                            commandValue * 1000 * 4,
                             SettingsAccessType.LOCAL);
 
                             clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.Misprediction4DimWaitTime,
-                            (int)value1 * 1000 * 5,
+                            commandValue * 1000 * 5,
                             SettingsAccessType.LOCAL);
 
                         }
@@ -387,7 +387,7 @@ namespace ICstHelper
 
                             // Only NotPresentDimWaitTime is compared. A misprediction or
                             // disengaged value that did not stick still leaves exit code 0.
-                            if (((AdaptiveDimmingFeatures)fsADADO).NotPresentDimWaitTime != (int)(value1 * 1000))
+                            if (((AdaptiveDimmingFeatures)fsADADO).NotPresentDimWaitTime != commandValue * 1000)
                             {
                                 Environment.Exit((int)ICST_ERROR.SetOptionError);
                             }
@@ -400,7 +400,7 @@ namespace ICstHelper
                         hupListener.Reset();
                         clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.DimTarget,
-                            (int)value1,
+                            commandValue,
                             SettingsAccessType.LOCAL);
                         hupListener.WaitLog(2000);
 
@@ -414,7 +414,7 @@ namespace ICstHelper
                             // The dim target argument is sent unchanged and has to come back
                             // equal, so a value the service clamps or rejects exits with
                             // SetOptionError.
-                            if (((AdaptiveDimmingFeatures)fsADADT).DimTarget != value1)
+                            if (((AdaptiveDimmingFeatures)fsADADT).DimTarget != commandValue)
                             {
                                 Environment.Exit((int)ICST_ERROR.SetOptionError);
                             }
@@ -428,7 +428,7 @@ namespace ICstHelper
                         hupListener.Reset();
                         clientBackendLink.SetOption(FeatureType.ADAPTIVEDIMMING,
                             FeatureProperty.EnableWithExtMonitor,
-                            value2,
+                            extDisplayEnabled,
                             SettingsAccessType.LOCAL);
                         hupListener.WaitLog(2000);
 
@@ -439,7 +439,7 @@ namespace ICstHelper
                         {
                            Trace.WriteLine(DateTime.Now.ToString() + "," + string.Format("now setting:{0} ",
                                 ((AdaptiveDimmingFeatures)fsADADX).EnableAdaptiveDimmingWithExternalMonitor));
-                            if (((AdaptiveDimmingFeatures)fsADADX).EnableAdaptiveDimmingWithExternalMonitor != value2)
+                            if (((AdaptiveDimmingFeatures)fsADADX).EnableAdaptiveDimmingWithExternalMonitor != extDisplayEnabled)
                             {
                                 Environment.Exit((int)ICST_ERROR.SetOptionError);
                             }
@@ -543,7 +543,7 @@ namespace ICstHelper
                         // in the seconds value taken from args[1], so 10 becomes 10000 ms.
                         clientBackendLink.SetOption(FeatureType.LOCK,
                             FeatureProperty.PreDimInterval,
-                            (int)value1 * 1000,
+                            commandValue * 1000,
                             SettingsAccessType.LOCAL);
 
                         hupListener.WaitLog(2000);
@@ -556,7 +556,7 @@ namespace ICstHelper
                            Trace.WriteLine(DateTime.Now.ToString() + "," + string.Format("now setting:{0} ",
                                 ((LockFeatures)fsLPI).PreDimInterval));
 
-                            if (((LockFeatures)fsLPI).PreDimInterval != (int)(value1 * 1000))
+                            if (((LockFeatures)fsLPI).PreDimInterval != commandValue * 1000)
                             {
                                 Environment.Exit((int)ICST_ERROR.SetOptionError);
                             }
