@@ -26,7 +26,7 @@ namespace Intel.Cst.Client
         {
             if (options == null)
             {
-                options = new ClientBackendLinkOptions(5);
+                options = new ClientBackendLinkOptions(ClientBackendLinkOptions.DEFAULT_MAX_RETRIES);
             }
 
             this.maxRetries = options.MaxRetries;
@@ -58,7 +58,7 @@ namespace Intel.Cst.Client
         {
             if (options == null)
             {
-                options = new ClientBackendLinkOptions(5);
+                options = new ClientBackendLinkOptions(ClientBackendLinkOptions.DEFAULT_MAX_RETRIES);
             }
 
             this.logger = logger;
