@@ -74,9 +74,9 @@ int Create(const uint16_t *path_start, const uint16_t *path_dest, const uint16_t
     return ok;
 }
 
-int Check(const uint16_t *shotcutPath, const uint16_t *appID)
+int Check(const uint16_t *shortcutPath, const uint16_t *appID)
 {
-    char *path = to_utf8(shotcutPath), *id = to_utf8(appID);
+    char *path = to_utf8(shortcutPath), *id = to_utf8(appID);
     int found = 0;
     FILE *file = path && id ? fopen(path, "r") : NULL;
     if (file) {

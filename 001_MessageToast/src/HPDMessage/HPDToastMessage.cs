@@ -62,15 +62,15 @@ namespace HPDMessage
             iMsgType = APP_LAUNCHED_TYPE_HPD_AIRPLANEMODE_ON;
             if (args.Length != 0)
             {
-                if (args[0].ToString().CompareTo("HPD_AUTOLOCK") == 0)
+                if (args[0].CompareTo("HPD_AUTOLOCK") == 0)
                 {
                     iMsgType = APP_LAUNCHED_TYPE_HPD_AUTOLOCK;
                 }
-                else if (args[0].ToString().CompareTo("HPD_AIRPLANEMODE") == 0)
+                else if (args[0].CompareTo("HPD_AIRPLANEMODE") == 0)
                 {
                     iMsgType = APP_LAUNCHED_TYPE_HPD_AIRPLANEMODE_ON;
                 }
-                else if (args[0].ToString().CompareTo("HPD_CAMERA_SHUTTER_CLOSED") == 0)
+                else if (args[0].CompareTo("HPD_CAMERA_SHUTTER_CLOSED") == 0)
                 {
                     iMsgType = APP_LAUNCHED_TYPE_HPD_CAMERA_SHUTTER_CLOSED;
                 }
@@ -220,8 +220,8 @@ namespace HPDMessage
 
                 Console.WriteLine("IsVantageInstalled:" + IsVantageInstalled);
 
-                var notificaitonToast = ToastNotificationManager.CreateToastNotifier(IsVantageInstalled ? LC_APP_ID : DUMMY_SHORTCUT_APPID);
-                notificaitonToast?.Show(notification);
+                var notificationToast = ToastNotificationManager.CreateToastNotifier(IsVantageInstalled ? LC_APP_ID : DUMMY_SHORTCUT_APPID);
+                notificationToast?.Show(notification);
 
                 // Waits one second after Show, then removes the shortcut that CheckInstallShortcut
                 // created.
@@ -286,7 +286,7 @@ namespace HPDMessage
             internal static extern bool Create(string path_start, string path_dest, string appID);
 
             [DllImport("HPDToastHelper.dll", CharSet = CharSet.Unicode)]
-            internal static extern bool Check(string shotcutPath, string appID);
+            internal static extern bool Check(string shortcutPath, string appID);
         }
 
         public static void DeleteShortcut(string ShortcutFileName, string ShortcutAppID)
@@ -307,13 +307,11 @@ namespace HPDMessage
         {
             String ShortcutPath =
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Start Menu\Programs\", ShortcutFileName);
-            System.Reflection.Assembly m_assembly = null;
-            m_assembly = Assembly.GetExecutingAssembly();
             // An existing shortcut is left as is, even if its app ID differs.
             if (File.Exists(ShortcutPath) == false)
             {
                 SafeNativeMethods.Create(ShortcutPath,
-                                         m_assembly.Location,
+                                         Assembly.GetExecutingAssembly().Location,
                                          ShortcutAppID);
             }
         }
